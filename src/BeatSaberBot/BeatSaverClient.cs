@@ -13,7 +13,7 @@ namespace BeatSaberBot
     {
         private static readonly ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private const string BEATSAVER = "https://beatsaver.com/";
+        private static readonly string BEATSAVER = Environment.GetEnvironmentVariable("BSB_BEATSAVER") ?? "https://beatsaver.com/";
 
         public async Task<SongInfo> GetBeatSaverSongInfo(bool isTextSearch, string queryString, string requestedBy)
         {

@@ -16,7 +16,7 @@ namespace BeatSaberBot
         private string downloadURL = "https://downloads.example/bsb_gui/downloads/";
         
         // Normal connection to this values where they allow incoming remote connections from Selected IP Ranges. (Or Global)
-        private static readonly string connStr = "server=db.example;user=DB_USER;database=BSB_METRICS;port=3306;password=DB_PASSWORD;SslMode=Required";
+        private static readonly string connStr = Environment.GetEnvironmentVariable("BSB_DB") ?? "server=db.example;user=DB_USER;database=BSB_METRICS;port=3306;password=DB_PASSWORD;SslMode=Required";
         
         public void runQuery(string query)
         {

@@ -1,0 +1,9 @@
+namespace BeatSaberBot
+{
+    class Config
+    {
+        public string username;
+        public string token;
+        public string channel;
+    }
+}
