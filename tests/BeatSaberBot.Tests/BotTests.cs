@@ -37,7 +37,7 @@ namespace BeatSaberBot
             string channel = "channel" + DateTime.Now.Ticks;
 
             new IRCHandler(new Config { username = "bsbot", token = "oauth:secret", channel = channel });
-            TcpClient bot = twitch.AcceptTcpClient();
+            using TcpClient bot = twitch.AcceptTcpClient();
             bot.ReceiveTimeout = 15000;
             StreamReader fromBot = new StreamReader(bot.GetStream());
             StreamWriter toBot = new StreamWriter(bot.GetStream()) { NewLine = "\r\n", AutoFlush = true };
@@ -58,16 +58,16 @@ namespace BeatSaberBot
             Assert.Equal(answer + "Don't Look Back (1204-871) requested by viewer added to the queue", fromBot.ReadLine());
             Say("viewer", "mod=0", "!bsr 999-999");
             Assert.Equal(answer + "Couldn't find a song matching \"999-999\"", fromBot.ReadLine());
-            Say("viewer", "mod=0", "!bsr polka");
-            Assert.Equal(answer + "Couldn't find a song matching \"polka\"", fromBot.ReadLine());
 
-            // Neither is answered, so the next line answers the moderator
-            Say("viewer", "mod=0", "!next");
-            Say("viewer", "mod=0", "!bsr");
             Say("moddy", "badges=moderator/1;mod=1", "!next");
             Assert.Equal(answer + "Next song: Don't Look Back (1204-871) requested by viewer", fromBot.ReadLine());
             Say("streamer", "badges=broadcaster/1;mod=0", "!next");
             Assert.Equal(answer + "The queue is empty", fromBot.ReadLine());
+            // Neither is answered, so the next line answers the request after them
+            Say("viewer", "mod=0", "!next");
+            Say("viewer", "mod=0", "!bsr");
+            Say("viewer", "mod=0", "!bsr polka");
+            Assert.Equal(answer + "Couldn't find a song matching \"polka\"", fromBot.ReadLine());
 
             Assert.Equal("1204-871 Don't Look Back viewer,811-535 Crystal Rain viewer", MySqlHelper.ExecuteScalar(Environment.GetEnvironmentVariable("BSB_DB"), "SELECT GROUP_CONCAT(songKey, ' ', songName, ' ', songRequestedBy ORDER BY songKey) FROM REQUESTS WHERE songStreamerChannel = '" + channel + "'"));
         }
