@@ -30,7 +30,7 @@ namespace BeatSaberBot
             var response = await client.ExecuteTaskAsync<SongInfo>(request);
 
             // Check whether the call resulted in a 200 OK
-            if (!response.StatusDescription.Equals("OK"))
+            if (!"OK".Equals(response.StatusDescription))
             {
                 logger.Error("API Call Error: " + noneFound);
                 return null;

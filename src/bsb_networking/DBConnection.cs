@@ -133,7 +133,7 @@ namespace BeatSaberBot
         public string returnQuery(string id, string songName, string uploader, string requestedBy, string channel)
         {
             // Manual SQL Query Generation.
-            return "INSERT INTO REQUESTS (songKey, songName, songUploader, songRequestedBy, songStreamerChannel, songRequestDate) VALUES (\""+ Escape(id) +"\",\"" + Escape(songName) + "\",\"" + Escape(uploader) + "\",\"" + Escape(requestedBy) + "\",\"" + Escape(channel) + "\",\"" + DateTime.Now + "\");";
+            return "INSERT INTO REQUESTS (songKey, songName, songUploader, songRequestedBy, songStreamerChannel, songRequestDate) VALUES (\""+ Escape(id) +"\",\"" + Escape(songName) + "\",\"" + Escape(uploader) + "\",\"" + Escape(requestedBy) + "\",\"" + Escape(channel) + "\",\"" + DateTime.Now.ToString("s") + "\");";
         }
 
         private static string Escape(string value)

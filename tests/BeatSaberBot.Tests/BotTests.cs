@@ -29,7 +29,6 @@ namespace BeatSaberBot
         [Fact]
         public void ChatRequestsAreLookedUpQueuedRecordedAndAnswered()
         {
-            BeatSaverServer.Start("http://127.0.0.1:8090/");
             Environment.SetEnvironmentVariable("BSB_BEATSAVER", "http://127.0.0.1:8090/");
             TcpListener twitch = new TcpListener(IPAddress.Loopback, 0);
             twitch.Start();
@@ -51,13 +50,15 @@ namespace BeatSaberBot
                 toBot.WriteLine("@" + tags + " :" + nick + "!" + nick + "@tmi PRIVMSG #" + channel + " :" + message);
             }
 
+            // BeatSaver is not up yet
+            Say("viewer", "mod=0", "!bsr 999-999");
+            Assert.Equal(answer + "Couldn't find a song matching \"999-999\"", fromBot.ReadLine());
+            BeatSaverServer.Start("http://127.0.0.1:8090/");
             Say("viewer", "mod=0;subscriber=1", "!bsr 811-535");
             Assert.Equal(answer + "Crystal Rain (811-535) requested by viewer added to the queue", fromBot.ReadLine());
             Assert.True(Logged("Connected to Twitch Channel: " + channel) && Logged("Joined"));
             Say("viewer", "mod=0", "!bsr don't LOOK");
             Assert.Equal(answer + "Don't Look Back (1204-871) requested by viewer added to the queue", fromBot.ReadLine());
-            Say("viewer", "mod=0", "!bsr 999-999");
-            Assert.Equal(answer + "Couldn't find a song matching \"999-999\"", fromBot.ReadLine());
 
             Say("moddy", "badges=moderator/1;mod=1", "!next");
             Assert.Equal(answer + "Next song: Don't Look Back (1204-871) requested by viewer", fromBot.ReadLine());
