@@ -57,8 +57,7 @@ namespace BeatSaberBot
             string url = (isTextSearch) ? (string)j["songs"][0]["downloadUrl"] : (string)j["song"]["downloadUrl"];
             logger.Debug("Parsing Response Ended");
 
-            SongInfo newSongInfo = new SongInfo(songName, detailsName, levelAuthorName, uploaderName, songKey, url, requestedBy);
-            return newSongInfo;
+            return new SongInfo(songName, detailsName, levelAuthorName, uploaderName, songKey, url, requestedBy);
         }
     }
 }
