@@ -36,9 +36,9 @@ namespace BeatSaberBot
                 myTbl.Load(myReader);
 
                 // From the result loop through each row.
-                foreach (DataRow myRows in myTbl.Rows)
+                foreach (DataRow myRow in myTbl.Rows)
                 {
-                    logger.Info(myRows["songKey"].ToString());
+                    logger.Info(myRow["songKey"].ToString());
                 }
             }
 
@@ -102,11 +102,11 @@ namespace BeatSaberBot
                 Version newVersion = null;
                 // Create a temporary datatable to capture the results from the database.
                 myTbl.Load(myReader);
-                foreach(DataRow myRows in myTbl.Rows)
+                foreach(DataRow myRow in myTbl.Rows)
                 {
                     currentVersion = new Version("1.6.2");
-                    newVersion = new Version(myRows["newVersion"].ToString());
-                    downloadURL += myRows["downloadSuffix"].ToString();
+                    newVersion = new Version(myRow["newVersion"].ToString());
+                    downloadURL += myRow["downloadSuffix"].ToString();
                 }
 
                 if(newVersion.CompareTo(currentVersion) > 0)
